@@ -1,0 +1,15 @@
+using Mirror;
+using UnityEngine;
+
+public class GameState : MonoBehaviour
+{
+
+    void Start()
+    {
+
+    }
+    void Update()
+    {
+        
+    }
+}
