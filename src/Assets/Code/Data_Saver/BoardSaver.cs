@@ -51,7 +51,7 @@ public class BoardSaver : MonoBehaviour
 
     public static void SaveQuestion(Question question)
     {
-        SaveQuestionToPath(question, path);
+        SaveQuestionToPath(question, path + "/Questions");
     }
     public static void SaveQuestionToPath(Question question, string _path)
     {
@@ -64,7 +64,7 @@ public class BoardSaver : MonoBehaviour
 
     public static void SaveDuel(Duel duel)
     {
-        SaveDuelToPath(duel, path);
+        SaveDuelToPath(duel, path + "/Duels");
     }
     public static void SaveDuelToPath(Duel duel, string _path)
     {

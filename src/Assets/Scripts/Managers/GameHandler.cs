@@ -294,7 +294,7 @@ public class GameHandler : NetworkBehaviour
     /// </summary>
     /// <param name="_teamIndex"> for team index</param>
     [ClientRpc]
-    public void PunkteChangedRPC(int _teamIndex, int _punkte, int _plus)
+    public void PunkteChangedRPC(int _teamIndex, int _punkte, int _plus = 0)
     {
         if (_plus > 0) audioHandler.PlayCorrectSound();
         if (_plus < 0) audioHandler.PlayIncorrectSound();
