@@ -103,7 +103,7 @@ public class BoardSaver : MonoBehaviour
             if (board == null)
             {
                 board = OldToNew(_oldBoard);
-                SaveBoard(board);
+                SaveBoardToPath(board, path);
             }
 
             File.Delete(path + "/BoardInfo.BLB");

@@ -98,7 +98,7 @@ public class LobbyHandler : NetworkBehaviour, IClick {
         if(_on) {
             for(int i = 0; i < gameHandler.GetPlayerAnzahl(); i++) {
                 host_TeamPlayers[i].gameObject.SetActive(true);
-                host_TeamPlayers[i].SetNameText(gameHandler.GetPlayerName(i), 0);
+                host_TeamPlayers[i].StartUp(gameHandler.GetPlayerName(i), i);
             }
             for(int i = gameHandler.GetPlayerAnzahl(); i < 6; i++) {
                 host_TeamPlayers[i].gameObject.SetActive(false);
@@ -248,12 +248,12 @@ public class LobbyHandler : NetworkBehaviour, IClick {
                 for(int i = _playerId; i < gameHandler.GetPlayerAnzahl(); i++) {
                     host_TeamPlayers[i].SetNameText(gameHandler.GetPlayerName(i), 0);
                 }
-                host_TeamPlayers[gameHandler.GetPlayerAnzahl() - 1].gameObject.SetActive(false);
+                host_TeamPlayers[gameHandler.GetPlayerAnzahl()].gameObject.SetActive(false);
             } else {
                 for(int i = _playerId; i < gameHandler.GetPlayerAnzahl(); i++) {
                     client_TeamPlayers[i].SetNameText(gameHandler.GetPlayerName(i), 0);
                 }
-                client_TeamPlayers[gameHandler.GetPlayerAnzahl() - 1].gameObject.SetActive(false);
+                client_TeamPlayers[gameHandler.GetPlayerAnzahl()].gameObject.SetActive(false);
             }
         }
     }
