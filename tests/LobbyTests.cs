@@ -92,7 +92,7 @@ public class LobbyTests
     public void MenuPanelsAndQuit()
     {
         Play _play = Host().Run("peer Ann\n@0 click MainMenue.OpenSettings\n@0 show\n@0 click MainMenue.CloseSettings\n@0 click MainMenue.OpenLobbies\n@0 show\n"
-            + "@0 click MainMenue.CloseLobbyWindow\n@0 show\n@0 click MainMenue.Quit\n@0 show\n");
+            + "@0 click MainMenue.CloseLobbyWindow\n@0 show\n@0 click MainMenue.Quit\n@0 show\n", false);
         Assert.Contains("settingsScreen", _play.Show("Ann", 0));
         Assert.DoesNotContain("settingsScreen", _play.Show("Ann", 1));
         Assert.Contains("joinPanel", _play.Show("Ann", 1));

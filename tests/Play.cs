@@ -24,10 +24,11 @@ public class Play
 
     public const string Jokers = "@0 type LobbyHandler.jokerInputs#0 1\n@0 type LobbyHandler.jokerInputs#1 0\n@0 type LobbyHandler.jokerInputs#2 2\n@0 type LobbyHandler.jokerInputs#3 0\n@0 type LobbyHandler.jokerInputs#4 1\n";
 
-    public Play Run(string _script)
+    public Play Run(string _script, bool _clean = true)
     {
         output = Program.Run(_script, root);
         Assert.DoesNotContain("Exception", output);
+        if (_clean) Assert.DoesNotContain("\n! ", "\n" + output);
         return this;
     }
 
