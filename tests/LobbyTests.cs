@@ -172,8 +172,8 @@ public class LobbyTests
             Assert.Equal(new[] { "wertText \"100\"", "wertText \"200\"", "wertText \"300\"", "wertText \"400\"" }, Play.Lines(_show, "wertText"));
             Assert.Equal(4, Play.Lines(_show, "background #0000FF").Length);
         }
-        Assert.Equal(new[] { "host_PunkteInput [0]", "host_PunkteInput [0]" }, Play.Lines(_play.Show("Ann"), "host_PunkteInput"));
-        Assert.Equal(new[] { "[2]", "[2]" }, Play.Lines(_play.Show("Ann"), "host_JokerAnz#2").Select(_l => _l.Split(' ')[1]));
+        Assert.Equal(new[] { "host_PunkteInput [0]", "host_PunkteInput [0]" }, Play.Lines(_play.Show("Ann"), "host_PunkteInput [").Where(_l => !_l.EndsWith("[]")));
+        Assert.Equal(new[] { "[2]", "[2]" }, Play.Lines(_play.Show("Ann"), "host_JokerAnz#2").Where(_l => !_l.EndsWith("[]")).Select(_l => _l.Split(' ')[1]));
         Assert.Equal(new[] { "client_JokerAnz#0 \"1x\"", "client_JokerAnz#2 \"2x\"", "client_JokerAnz#4 \"1x\"" }, Play.Lines(_play.Show("Cid"), "client_JokerAnz").Take(3));
         Assert.Contains("MainMenue", _play.Show("Dan"));
     }

@@ -39,6 +39,14 @@ public class Play
         return _shows[_n < 0 ? _shows.Count + _n : _n];
     }
 
+    // the board's player item (team item) whose first name is given
+    public static string Item(string _show, string _name)
+    {
+        string _item = _show.Substring(_show.LastIndexOf("nameTexts#0 \"" + _name + "\""));
+        int _next = _item.IndexOf("nameTexts#0", 1);
+        return _next < 0 ? _item : _item.Substring(0, _next);
+    }
+
     public static string[] Lines(string _show, string _name) =>
         _show.Split('\n').Select(_l => _l.Trim()).Where(_l => _l.StartsWith(_name)).ToArray();
 }

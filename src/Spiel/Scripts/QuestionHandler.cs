@@ -951,7 +951,7 @@ public class QuestionHandler : NetworkBehaviour
 
         int _plotX = (int)((_x - host_ImageContainer.rect.x) * questionTexture.width / host_ImageContainer.rect.width);
         int _plotY = (int)((_y - host_ImageContainer.rect.y) * questionTexture.height / host_ImageContainer.rect.height);
-        playerHandler.SetSchaetzAntwort(_playerIndex, "" + Mathf.Sqrt(Mathf.Pow(_plotX - curQuestion.coords[0], 2) + Mathf.Pow(_plotY - curQuestion.coords[1], 2)));
+        playerHandler.SetSchaetzAntwort(_playerIndex * (gameHandler.IsTeamMode() ? 2 : 1), "" + Mathf.Sqrt(Mathf.Pow(_plotX - curQuestion.coords[0], 2) + Mathf.Pow(_plotY - curQuestion.coords[1], 2)));
 
         if (gameHandler.IsTeamMode())// set team for other player
         {
@@ -1214,7 +1214,7 @@ public class QuestionHandler : NetworkBehaviour
 
         if (curQuestion.type == QuestionType.Guess)
         {
-            playerHandler.SetSchaetzAntwort(_teamId, _antwort);
+            playerHandler.SetSchaetzAntwort(_teamId * (gameHandler.IsTeamMode() ? 2 : 1), _antwort);
         }
         else
         {
