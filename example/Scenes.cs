@@ -51,10 +51,18 @@ public static class Scenes
         "host_ImageContainer", "client_ImageContainer", "host_ImageBackground",
     };
 
-    // field -> the field whose object holds it (a panel), or carries it too (an image on its container)
-    static readonly Dictionary<string, string> parents = new()
+    // LobbyHandler's field -> the object that holds it; a handler's other host_ and client_ objects are in
+    // GameHandler's host_ and client_ panel of that handler; an image is on its container
+    static readonly Dictionary<string, string> lobby = new()
     {
         ["host_TeamPlayers"] = "host_TeamPanel", ["client_TeamPlayers"] = "client_TeamPanel", ["nameInput"] = "nameInputPanel",
+        ["nameInputPanel"] = "client_lobbyPanel", ["boardNameText"] = "client_lobbyPanel", ["boardItemHolder"] = "host_lobbyPanel",
+        ["gameSettings"] = "host_lobbyPanel", ["teamToggle"] = "host_lobbyPanel", ["jokerInputs"] = "host_lobbyPanel",
+    };
+    static readonly Dictionary<Type, string> panels = new()
+    {
+        [typeof(LobbyHandler)] = "lobbyPanel", [typeof(PlayerHandler)] = "playerPanel", [typeof(BoardHandler)] = "boardPanel",
+        [typeof(QuestionHandler)] = "questionPanel", [typeof(DuelHandler)] = "duelPanel",
     };
     static readonly Dictionary<string, string> sameObject = new()
     {
@@ -134,8 +142,9 @@ public static class Scenes
             return _prefab;
         }
 
-        GameObject _go = sameObject.TryGetValue(_field, out string _carrier) ? Child(_owner, _carrier) : null;
-        _go ??= new GameObject(_name, parents.TryGetValue(_field, out string _panel) ? Child(_owner, _panel).transform : _owner.transform);
+        string _parent = (_owner is LobbyHandler ? lobby.GetValueOrDefault(_field) : null) ?? (panels.TryGetValue(_owner.GetType(), out string _panel) && _field.Contains('_') ? _field.Split('_')[0] + "_" + _panel : null);
+        GameObject _go = sameObject.TryGetValue(_field, out string _carrier) ? Named(_carrier) : null;
+        _go ??= new GameObject(_name, _parent != null ? Named(_parent).transform : _owner.transform);
         if (_type == typeof(GameObject))
         {
             _go.SetActive(flipped.Contains(_field));
@@ -146,8 +155,7 @@ public static class Scenes
         return _type.IsAssignableFrom(typeof(RectTransform)) ? _go.transform : Attach(_go, _type);
     }
 
-    static GameObject Child(Component _owner, string _name) =>
-        Enumerable.Range(0, _owner.transform.childCount).Select(i => _owner.transform.GetChild(i).gameObject).First(_g => _g.name == _name);
+    static GameObject Named(string _name) => Peer.Current.scene.SelectMany(_g => _g.Descendants()).First(_g => _g.name == _name);
 
     static Component Attach(GameObject _go, Type _type)
     {

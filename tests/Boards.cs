@@ -46,6 +46,8 @@ public static class Boards
         (_trust.audio, _trust.image, _trust.mediaSize) = (_big, _png, new[] { _png.Length, _big.Length, 0, 0 });
         foreach (Question _q in new[] { _buzzer, Q(0, 1, QuestionType.Guess), _lineup, _map, _trust, Q(2, 1, QuestionType.Teamoji) })
             Save(_path, _q);
+        Save(_path, new Duel { index = 0, collum = 0, row = 1, question = "Nenne Tiere", phrases = new[] { "Hund", "Katze", "Maus" } });
+        Save(_path, new Duel { index = 1, collum = 2, row = 0, question = "Nenne Lieder", phrases = new[] { "Lied" } });
         return _path;
     }
 

@@ -181,7 +181,7 @@ public class QuestionTests
         string _four = string.Concat(Enumerable.Range(0, 4).Select(i => Open(i) + "@0 click QuestionHandler.EndQuestion\n@0 click QuestionHandler.CloseQuestion\n"));
         Play _play = Spiel(false, out string _s).Run(_s + "@0 click BoardHandler.SelectRandomCaller\n@1 show\n" + Open(0) + "@0 click QuestionHandler.EndQuestion\n@0 click QuestionHandler.CloseQuestion\n@1 show\n"
             + _four.Substring(_four.IndexOf("@0 click BoardButtonScript#1")) + "@1 show\n" + Open(4) + "@1 click QuestionHandler.Buzzer\n@0 click QuestionHandler.Incorrect\n@1 show\n");
-        string[] Turn(string _show) => Play.Lines(_show, "backgrounds#0").Skip(2).ToArray();
+        string[] Turn(string _show) => Play.Lines(_show, "backgrounds#0");
         Assert.Single(Turn(_play.Show("Ben", 0)), _l => _l.EndsWith(Ready));
         Assert.NotEqual(Turn(_play.Show("Ben", 0)), Turn(_play.Show("Ben", 1)));
         Assert.Equal("background #666666", Play.Lines(_play.Show("Ben", 1), "background ").Where(_l => _l != "background #FFFFFF").First());
