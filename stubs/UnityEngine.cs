@@ -339,12 +339,16 @@ namespace UnityEngine
             switch (_c.routine.Current)
             {
                 case WaitForSeconds _w: return time >= _w.until - 0.0001f;
-                case WaitUntil _u:
-                    bool _ready = false;
-                    Run(_c.owner.gameObject.peer, () => _ready = _u.predicate());
-                    return _ready;
+                case WaitUntil _u: return Holds(_c, _u);
                 default: return true;
             }
+        }
+
+        static bool Holds(Coroutine _c, WaitUntil _u)
+        {
+            bool _holds = false;
+            Run(_c.owner.gameObject.peer, () => _holds = _u.predicate());
+            return _holds;
         }
 
         static bool Idle()
@@ -352,7 +356,7 @@ namespace UnityEngine
             coroutines.RemoveAll(_c => _c.stopped || _c.owner.destroyed || !_c.owner.gameObject.activeInHierarchy);
             return messages.Count == 0 && destroying.Count == 0 && loading.Count == 0
                 && !starting.Any(_s => _s.gameObject.activeInHierarchy)
-                && !coroutines.Any(_c => _c.routine.Current is WaitUntil && Ready(_c));
+                && !coroutines.Any(_c => _c.routine.Current is WaitUntil _u && Holds(_c, _u));
         }
 
         public static void Frame()

@@ -145,6 +145,8 @@ public class BoardHandler : NetworkBehaviour, IClick
             {
                 BoardButtonScript bbs = Instantiate(boardQuestionPrefab, boardHolder).GetComponent<BoardButtonScript>();
                 bbs.StartUp(this, _board.punkte[j * rowAmount + i], gameHandler.GetQuestionColor(), i, j);
+                if (questionsAnswered[j, i])
+                    bbs.SetColor(gameHandler.GetDeactiveColor());
                 boardButtonScripts[j].Add(bbs);
             }
         }
