@@ -280,7 +280,7 @@ public class BoardHandler : NetworkBehaviour, IClick
         }
         else
         {
-            for (int i = 0; i < gameHandler.GetPlayerAnzahl() / 2; i++)
+            for (int i = 0; i < (gameHandler.GetPlayerAnzahl() + 1) / 2; i++)
             {
                 if (gameHandler.GetPlayerPunkte(i) > winnerPoints)
                 {
