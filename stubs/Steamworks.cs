@@ -13,16 +13,16 @@ namespace Steamworks
         public override string ToString() => m_SteamID.ToString();
     }
 
-    public enum EResult { k_EResultOK = 1, k_EResultFail = 2 }
-    public enum ELobbyType { k_ELobbyTypePrivate, k_ELobbyTypeFriendsOnly, k_ELobbyTypePublic, k_ELobbyTypeInvisible }
-    public enum ELobbyDistanceFilter { k_ELobbyDistanceFilterClose, k_ELobbyDistanceFilterDefault, k_ELobbyDistanceFilterFar, k_ELobbyDistanceFilterWorldwide }
-    public enum EFriendFlags { k_EFriendFlagNone = 0, k_EFriendFlagImmediate = 4, k_EFriendFlagAll = 0xFFFF }
+    public enum EResult { k_EResultOK = 1 }
+    public enum ELobbyType { k_ELobbyTypePublic = 2 }
+    public enum ELobbyDistanceFilter { k_ELobbyDistanceFilterDefault = 1 }
+    public enum EFriendFlags { k_EFriendFlagAll = 0xFFFF }
 
     public struct LobbyCreated_t { public EResult m_eResult; public ulong m_ulSteamIDLobby; }
     public struct LobbyEnter_t { public ulong m_ulSteamIDLobby; }
-    public struct GameLobbyJoinRequested_t { public CSteamID m_steamIDLobby; public CSteamID m_steamIDFriend; }
+    public struct GameLobbyJoinRequested_t { public CSteamID m_steamIDLobby; }
     public struct LobbyMatchList_t { public uint m_nLobbiesMatching; }
-    public struct LobbyDataUpdate_t { public ulong m_ulSteamIDLobby; public ulong m_ulSteamIDMember; public byte m_bSuccess; }
+    public struct LobbyDataUpdate_t { public ulong m_ulSteamIDLobby; }
 
     public class Callback<T>
     {
@@ -99,7 +99,7 @@ namespace Steamworks
 
         public static bool RequestLobbyData(CSteamID _lobby)
         {
-            Callback<LobbyDataUpdate_t>.Raise(Peer.Current, new LobbyDataUpdate_t { m_ulSteamIDLobby = _lobby.m_SteamID, m_ulSteamIDMember = _lobby.m_SteamID, m_bSuccess = 1 });
+            Callback<LobbyDataUpdate_t>.Raise(Peer.Current, new LobbyDataUpdate_t { m_ulSteamIDLobby = _lobby.m_SteamID });
             return true;
         }
 
@@ -108,7 +108,7 @@ namespace Steamworks
         {
             Lobby _lobby = lobbies.LastOrDefault(_l => _l.members.Contains(_from));
             if (_lobby == null) return;
-            Callback<GameLobbyJoinRequested_t>.Raise(_to, new GameLobbyJoinRequested_t { m_steamIDLobby = new CSteamID(_lobby.id), m_steamIDFriend = new CSteamID(_from.steamId) });
+            Callback<GameLobbyJoinRequested_t>.Raise(_to, new GameLobbyJoinRequested_t { m_steamIDLobby = new CSteamID(_lobby.id) });
         }
     }
 

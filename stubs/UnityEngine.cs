@@ -412,7 +412,7 @@ namespace UnityEngine
 
         public static void Wait(float _seconds)
         {
-            for (int i = 0; i < Mathf.Round(_seconds / Time.fixedDeltaTime); i++) Frame();
+            for (int i = 0; i < MathF.Round(_seconds / Time.fixedDeltaTime); i++) Frame();
             RunUntilIdle();
         }
     }
@@ -437,7 +437,6 @@ namespace UnityEngine
     {
         public static int Abs(int _value) => Math.Abs(_value);
         public static float Ceil(float _value) => MathF.Ceiling(_value);
-        public static float Round(float _value) => MathF.Round(_value);
         public static float Sqrt(float _value) => MathF.Sqrt(_value);
         public static float Pow(float _value, float _power) => MathF.Pow(_value, _power);
     }
