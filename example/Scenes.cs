@@ -51,14 +51,24 @@ public static class Scenes
         "host_ImageContainer", "client_ImageContainer", "host_ImageBackground",
     };
 
-    // LobbyHandler's field -> the object that holds it; a handler's other host_ and client_ objects are in
-    // GameHandler's host_ and client_ panel of that handler; an image is on its container
-    static readonly Dictionary<string, string> lobby = new()
+    // a handler's field -> the object that holds it ("holder: fields"), a field of that handler or one of GameHandler's panels;
+    // a handler's other host_ and client_ objects are in GameHandler's host_ and client_ panel of that handler; an image is on its container
+    static readonly Dictionary<Type, Dictionary<string, string>> holders = new()
     {
-        ["host_TeamPlayers"] = "host_TeamPanel", ["client_TeamPlayers"] = "client_TeamPanel", ["nameInput"] = "nameInputPanel",
-        ["nameInputPanel"] = "client_lobbyPanel", ["boardNameText"] = "client_lobbyPanel", ["boardItemHolder"] = "host_lobbyPanel",
-        ["gameSettings"] = "host_lobbyPanel", ["teamToggle"] = "host_lobbyPanel", ["jokerInputs"] = "host_lobbyPanel",
+        [typeof(LobbyHandler)] = Held("host_TeamPanel: host_TeamPlayers", "client_TeamPanel: client_TeamPlayers", "nameInputPanel: nameInput",
+            "client_lobbyPanel: nameInputPanel boardNameText", "host_lobbyPanel: boardItemHolder gameSettings teamToggle jokerInputs"),
+        [typeof(QuestionHandler)] = Held("host_AnswerObj: host_AnswerText", "client_AnswerObj: client_AnswerTxt",
+            "host_TimerSlider: host_TimerText", "client_TimerSlider: client_TimerText", "client_questionPanel: buzzerImg guessInput",
+            "allShowBtns: showQuestionTextBtn showAnswerTextBtn showQuestionImageBtn showAnswerImageBtn hideImageBtn showNextLineupBtn showCoordsBtn",
+            "host_questionPanel: allShowBtns correctnessDeciderPanel showQuestionBtn endQuestionBtn closeQuestionBtn questionAudioBtn answerAudioBtn stopAudioBtn customQuestionAudioInput customAnswerAudioInput customTimerInput"),
+        [typeof(DuelHandler)] = Held("host_duelPanel: settingsPanel playPanel customTimerInput", "settingsPanel: duelHolder playerHolder selectedPlayerHolder einsatzInput nameTxt",
+            "playPanel: host_Question host_AnswerHolder host_PlayerLinksTxt host_PlayerRechtsTxt host_PlayerLinks host_PlayerRechts selectStarterBtnLinks selectStarterBtnRechts wrongAnswerDuelBtn closeDuelBtn",
+            "host_TimerSlider: host_TimerText", "client_TimerSlider: client_TimerText"),
+        [typeof(BoardHandler)] = Held("host_WinPanel: host_winnerText host_isWinnerText", "client_WinPanel: client_winnerText client_isWinnerText",
+            "host_MultiImage: host_MultiText", "client_MultiImage: client_MultiText", "host_boardPanel: endBoardPanel"),
     };
+    static Dictionary<string, string> Held(params string[] _groups) =>
+        _groups.Select(_g => _g.Split(": ")).SelectMany(_g => _g[1].Split(' ').Select(_f => (_f, _g[0]))).ToDictionary(_p => _p._f, _p => _p.Item2);
     static readonly Dictionary<Type, string> panels = new()
     {
         [typeof(LobbyHandler)] = "lobbyPanel", [typeof(PlayerHandler)] = "playerPanel", [typeof(BoardHandler)] = "boardPanel",
@@ -114,7 +124,8 @@ public static class Scenes
     {
         for (Type _t = _owner.GetType(); _t.Assembly == typeof(MainMenue).Assembly; _t = _t.BaseType)
         {
-            foreach (FieldInfo _f in _t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            Dictionary<string, string> _held = holders.GetValueOrDefault(_t);
+            foreach (FieldInfo _f in _t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).OrderBy(_f => _held?.ContainsValue(_f.Name) != true))
             {
                 if (!_f.IsPublic && _f.GetCustomAttribute<SerializeField>() == null) continue;
                 if (_f.FieldType.IsArray && Wired(_f.FieldType.GetElementType()))
@@ -142,9 +153,9 @@ public static class Scenes
             return _prefab;
         }
 
-        string _parent = (_owner is LobbyHandler ? lobby.GetValueOrDefault(_field) : null) ?? (panels.TryGetValue(_owner.GetType(), out string _panel) && _field.Contains('_') ? _field.Split('_')[0] + "_" + _panel : null);
+        string _parent = holders.GetValueOrDefault(_owner.GetType())?.GetValueOrDefault(_field) ?? (panels.TryGetValue(_owner.GetType(), out string _panel) && _field.Contains('_') ? _field.Split('_')[0] + "_" + _panel : null);
         GameObject _go = sameObject.TryGetValue(_field, out string _carrier) ? Named(_carrier) : null;
-        _go ??= new GameObject(_name, _parent != null ? Named(_parent).transform : _owner.transform);
+        _go ??= new GameObject(_name, _parent != null ? Holder(_owner, _parent).transform : _owner.transform);
         if (_type == typeof(GameObject))
         {
             _go.SetActive(flipped.Contains(_field));
@@ -152,8 +163,20 @@ public static class Scenes
         }
         if (flipped.Contains(_field)) _go.SetActive(false);
         if (_field.EndsWith("BoardHolder")) _go.AddComponent<GridLayoutGroup>();
-        return _type.IsAssignableFrom(typeof(RectTransform)) ? _go.transform : Attach(_go, _type);
+        if (_type.IsAssignableFrom(typeof(RectTransform))) return _go.transform;
+        Component _made = Attach(_go, _type);
+        if (_field == "jokerInputs") ((TMP_InputField)_made).text = "0"; // the starting text set in the editor
+        return _made;
     }
+
+    // the holder is the object of the owner's field of that name, else the scene's object of that name
+    static GameObject Holder(Component _owner, string _name) =>
+        _owner.GetType().GetField(_name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(_owner) switch
+        {
+            GameObject _g => _g,
+            Component _c => _c.gameObject,
+            _ => Named(_name),
+        };
 
     static GameObject Named(string _name) => Peer.Current.scene.SelectMany(_g => _g.Descendants()).First(_g => _g.name == _name);
 

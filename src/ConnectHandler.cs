@@ -74,6 +74,7 @@ public class ConnectHandler : NetworkBehaviour
             {//Checken ob der Client ausgeloggt war u vor kurzen war
                 if (_disconnectedPlayers[i] == PlayerPrefs.GetInt("myId"))
                 {
+                    ready = true;
                     gameHandler.Rejoin(_disconnectedPlayers[i]);
                     return;
                 }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -65,6 +66,41 @@ public class DuelTests
             + "@0 click DuelHandler.ForceTimerToggle true\n@0 type DuelHandler.customTimerInput 1\n@0 click DuelHandler.StartTimer -1\n@1 show\nwait 2\n@0 click DuelHandler.CloseDuel\n@1 show\n");
         Assert.Contains("client_TimerSlider =1/1", _play.Show("Ben", 0));
         Assert.Equal(new[] { "100", "-100" }, Punkte(_play.Show("Ben")));
+    }
+
+    [Fact]
+    public void TheDuelListIsTheBoardsInPlay()
+    {
+        // another board without duels, after Cid has left: the list holds no duels and the players in the game
+        var _play = new Play();
+        Boards.Spiel(_play.root, "Ann");
+        Boards.Make(_play.root, "Ann", "Quiz");
+        var _boards = Directory.GetDirectories(Path.Combine(_play.root, "Ann", "Boards")).Select(Path.GetFileName).ToList();
+        _play.Run(Play.Lobby("Ben", "Cid", "Dan") + "@0 click BoardItemScript#" + _boards.IndexOf("Spiel") + ".Click\n@0 click LobbyHandler.StartGame\n@0 click DuelHandler.DuelClick\n"
+            + "@0 click DuelHandler.CloseDuel\n@2 click ConnectHandler.Leave\n@0 click BoardHandler.AnotherBoard\n@0 click BoardItemScript#" + _boards.IndexOf("Quiz") + ".Click\n"
+            + "@0 click LobbyHandler.StartGame\n@0 click DuelHandler.DuelClick\n@0 show\n");
+        Assert.Empty(Play.Lines(_play.Show("Ann"), "duelName"));
+        Assert.Equal(new[] { "playerName \"Ben\"", "playerName \"Dan\"" }, Play.Lines(_play.Show("Ann"), "playerName"));
+    }
+
+    [Fact]
+    public void DuelAndEndPanelsHideWhatTheyHold()
+    {
+        // the duel's controls and lists go with the host's duel panel, the end panel with the board, a winner text with its win panel
+        Play _play = Spiel(false, out string _s, "Ben", "Cid").Run(_s + Duel + "@0 type DuelHandler.einsatzInput 100\n@0 click DuelHandler.StartDuel\n@0 click DuelHandler.CloseDuel\n"
+            + "@0 show\n@1 show\n@0 click BoardHandler.ShowWinner\n@0 click BoardHandler.OpenEndBoard\n@0 click BoardHandler.AnotherBoard\n@0 show\n@0 click LobbyHandler.StartGame\n@0 show\n@1 show\n");
+        Assert.Contains("DuelHandler\nAudioHandler\n", _play.Show("Ann", 0));
+        Assert.Contains("DuelHandler\nAudioHandler\n", _play.Show("Ben", 0));
+        Assert.DoesNotContain("endBoardPanel", _play.Show("Ann", 1));
+        Assert.DoesNotContain("winnerText", _play.Show("Ann", 2));
+        Assert.DoesNotContain("winnerText", _play.Show("Ben", 1));
+    }
+
+    [Fact]
+    public void RejoinedPlayerPlaysTheNextBoard()
+    {
+        Play _play = Spiel(false, out string _s, "Ben", "Cid").Run(_s + "@2 click ConnectHandler.Leave\n@0 invite @2\n@0 click BoardHandler.AnotherBoard\n@0 click LobbyHandler.StartGame\n@2 show\n");
+        Assert.Contains("client_boardPanel", _play.Show("Cid"));
     }
 
     [Fact]

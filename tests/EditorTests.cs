@@ -71,6 +71,20 @@ public class EditorTests
     }
 
     [Fact]
+    public void AnotherBoardClosesTheOpenQuestionAndDuel()
+    {
+        // Quiz's lineup question and duel are not saved into Teams; with no question open, AddDuel adds nothing
+        Play _play = Board(out _);
+        string _teams = Path.Combine(_play.root, "Ann", "Boards", "Teams");
+        Boards.Make(_play.root, "Ann", "Teams", true, true);
+        Boards.Save(_teams, new Duel { index = 0, collum = 1, row = 1, question = "T0", phrases = new[] { "y" } });
+        _play.Run(Open + "@0 click DuelItemScript#0.OpenDuel\n@0 click CreateScript.BoardClick Teams\n@0 click CreateScript.Save\n@0 click CreateScript.AddDuel\n@0 show\n");
+        Assert.Equal(QuestionType.Buzzer, BoardSaver.LoadQuestionFromPath(_teams + "/Questions/Q-0-0.BLQ").type);
+        Assert.Equal(new[] { "T0" }, Directory.GetFiles(_teams + "/Duels").Select(_d => BoardSaver.LoadDuelFromPath(_d).question));
+        Assert.Empty(Inputs(_play.Show("Ann"), "lineUpInput"));
+    }
+
+    [Fact]
     public void DeletedDuelsItemsOpenTheMovedDuels()
     {
         Play _play = Board(out _).Run(Open + "@0 click DuelItemScript#0.DeleteDuel\n@0 click DuelItemScript#1.OpenDuel\n@0 show\n");

@@ -154,6 +154,16 @@ public class LobbyTests
     }
 
     [Fact]
+    public void KickInSoloModeAfterAKick()
+    {
+        // after Ben is kicked, the second item is Dan's
+        Play _play = Host().Run(Play.Lobby("Ben", "Cid", "Dan") + "@0 click PlayerItemScript#0.KickPlayer\n@0 click PlayerItemScript#1.KickPlayer\n@0 show\n@2 show\n@3 show\n");
+        Assert.Contains("MainMenue", _play.Show("Dan"));
+        Assert.Equal(new[] { "nameTexts#0 \"Cid\"" }, Play.Lines(_play.Show("Ann"), "nameTexts#0"));
+        Assert.Equal(new[] { "nameTexts#0 \"Cid\"" }, Play.Lines(_play.Show("Cid"), "nameTexts#0"));
+    }
+
+    [Fact]
     public void APlayerLeavesTheLobby()
     {
         Play _play = Host().Run(Play.Lobby("Ben", "Cid", "Dan") + "@1 click ConnectHandler.Leave\n@0 show\n@3 show\n");
@@ -176,5 +186,12 @@ public class LobbyTests
         Assert.Equal(new[] { "[2]", "[2]" }, Play.Lines(_play.Show("Ann"), "host_JokerAnz#2").Where(_l => !_l.EndsWith("[]")).Select(_l => _l.Split(' ')[1]));
         Assert.Equal(new[] { "client_JokerAnz#0 \"1x\"", "client_JokerAnz#2 \"2x\"", "client_JokerAnz#4 \"1x\"" }, Play.Lines(_play.Show("Cid"), "client_JokerAnz").Take(3));
         Assert.Contains("MainMenue", _play.Show("Dan"));
+    }
+
+    [Fact]
+    public void JokerInputsStartAtZero()
+    {
+        Play _play = Host().Run(Play.Lobby("Ben") + "@0 type LobbyHandler.jokerInputs#2 2\n@0 click LobbyHandler.StartGame\n@1 show\n");
+        Assert.Equal(new[] { "client_JokerAnz#2 \"2x\"" }, Play.Lines(_play.Show("Ben"), "client_JokerAnz"));
     }
 }

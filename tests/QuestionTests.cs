@@ -23,11 +23,25 @@ public class QuestionTests
         Play _play = Spiel(false, out string _s).Run(_s + "@0 click BoardButtonScript#0.Click\n@0 show\n@0 click QuestionHandler.CloseQuestion\n@0 click BoardButtonScript#2.Click\n@0 show\n");
         string _ann = _play.Show("Ann", 0);
         foreach (string _line in new[] { "host_CategorieText \"Tiere\"", "host_WertText \"100\"", "host_QuestionText \"Frage 0-0\" #FF0000", "host_AnswerText \"Antwort 0-0\" #FF0000",
-            "showQuestionImageBtn", "questionAudioBtn", "showAnswerImageBtn", "answerAudioBtn", "showQuestionBtn", "host_ImageContainer size 1000x500 image 40x20" })
+            "questionAudioBtn", "answerAudioBtn", "showQuestionBtn", "host_ImageContainer size 1000x500 image 40x20" })
             Assert.Contains(_line, _ann);
         Assert.Equal(new[] { "lineupPrefab(Clone) \"eins\" #FF0000", "lineupPrefab(Clone) \"zwei\" #FF0000", "lineupPrefab(Clone) \"drei\" #FF0000" },
             Play.Lines(_play.Show("Ann"), "lineupPrefab"));
         Assert.DoesNotContain("questionAudioBtn", _play.Show("Ann"));
+    }
+
+    [Fact]
+    public void PanelsHideWhatTheyHold()
+    {
+        // the show buttons wait for the players; an answer, a timer's text and the question's controls go with their panels
+        Play _play = Spiel(false, out string _s).Run(_s + "@0 click BoardButtonScript#0.Click\n@0 show\n@0 click QuestionHandler.ShowQuestionPanel\n@0 click QuestionHandler.ShowAnswerTxt\n"
+            + "@0 click QuestionHandler.StartTimer 1\nwait 2\n@1 show\n@0 click QuestionHandler.EndQuestion\n@0 click QuestionHandler.CloseQuestion\n@0 show\n" + Open(1) + "@1 show\n");
+        Assert.DoesNotContain("showQuestionTextBtn", _play.Show("Ann", 0));
+        Assert.Contains("client_AnswerTxt \"Antwort 0-0\"", _play.Show("Ben", 0));
+        Assert.DoesNotContain("client_TimerText", _play.Show("Ben", 0));
+        Assert.Contains("QuestionHandler\nDuelHandler\n", _play.Show("Ann", 1));
+        Assert.Contains("QuestionHandler\nDuelHandler\n", _play.Show("Ben", 1));
+        Assert.DoesNotContain("client_AnswerTxt", _play.Show("Ben", 1));
     }
 
     [Fact]

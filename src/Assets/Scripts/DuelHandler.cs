@@ -91,23 +91,26 @@ public class DuelHandler : NetworkBehaviour
         choosenDuelPlayers = new List<int>();
         playerDuelSelected = new List<PlayerDuellItemScript>();
 
-        if (duelHolder.childCount < 1)
+        //Liste des aktuellen Boards und der Spieler im Spiel
+        for (int i = 0; i < duelHolder.childCount; i++)
         {
-            string[] duel = Directory.GetFiles(Application.persistentDataPath + "/Boards/" + gameHandler.GetBoardName() + "/Duels");
-            for (int i = 0; i < duel.Length; i++)
-            {
-                Duel saveDuel = BoardSaver.LoadDuelFromIndex(i);
-                Instantiate(duelPrefab, duelHolder).GetComponent<DuelItemScript>().StartUp(i, gameHandler.GetCategorieName(saveDuel.collum) + ": " + gameHandler.GetQuestionWert(saveDuel.collum, saveDuel.row).ToString(), this);
-            }
+            Destroy(duelHolder.GetChild(i).gameObject);
+        }
+        string[] duel = Directory.GetFiles(Application.persistentDataPath + "/Boards/" + gameHandler.GetBoardName() + "/Duels");
+        for (int i = 0; i < duel.Length; i++)
+        {
+            Duel saveDuel = BoardSaver.LoadDuelFromIndex(i);
+            Instantiate(duelPrefab, duelHolder).GetComponent<DuelItemScript>().StartUp(i, gameHandler.GetCategorieName(saveDuel.collum) + ": " + gameHandler.GetQuestionWert(saveDuel.collum, saveDuel.row).ToString(), this);
         }
 
 
-        if(playerHolder.childCount < 1)
+        for (int i = 0; i < playerHolder.childCount; i++)
         {
-            for (int i = 0; i < gameHandler.GetPlayerAnzahl(); i++)
-            {
-                Instantiate(playerPrefab, playerHolder).GetComponent<PlayerDuellItemScript>().StartUp(i, gameHandler.GetPlayerName(i), this);
-            }
+            Destroy(playerHolder.GetChild(i).gameObject);
+        }
+        for (int i = 0; i < gameHandler.GetPlayerAnzahl(); i++)
+        {
+            Instantiate(playerPrefab, playerHolder).GetComponent<PlayerDuellItemScript>().StartUp(i, gameHandler.GetPlayerName(i), this);
         }
 
         for (int i = 0; i < selectedPlayerHolder.childCount; i++)

@@ -46,6 +46,23 @@ public class CreateScript : MonoBehaviour, IManager
     {
         curBoard = BoardSaver.LoadBoard(Application.persistentDataPath + "/Boards/" + name);
 
+        //die offene Frage und das offene Duell gehören zum alten Board
+        curQuestion = null;
+        curDuel = null;
+        duelQuestionInput.text = "";
+        for (int i = 0; i < lineUps.Count; i++)
+        {
+            Destroy(lineUps[i].gameObject);
+        }
+        lineUps = new List<LineUpItemScript>();
+        switchLineUp = -1;
+        for (int i = 0; i < duelAntworten.Count; i++)
+        {
+            Destroy(duelAntworten[i].gameObject);
+        }
+        duelAntworten = new List<DuelAntwortItemScript>();
+        switchAntwort = -1;
+
         for (int i = 0; i < duels.Count; i++)
         {
             Destroy(duels[i].gameObject);
@@ -180,6 +197,8 @@ public class CreateScript : MonoBehaviour, IManager
 
     public void AddDuel()
     {
+        if (curQuestion == null) return;
+
         Duel _duel = new Duel();
         _duel.index = duels.Count;
         _duel.collum = curQuestion.categorie;

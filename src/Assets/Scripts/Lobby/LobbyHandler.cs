@@ -243,6 +243,9 @@ public class LobbyHandler : NetworkBehaviour, IClick {
         if(!gameHandler.IsTeamMode()) {
             Destroy(soloPlayers[_playerId].gameObject);
             soloPlayers.RemoveAt(_playerId);
+            for(int i = _playerId; i < soloPlayers.Count; i++) {
+                soloPlayers[i].StartUp(gameHandler.GetPlayerName(i), i);
+            }
         } else {
             if(isServer) {
                 for(int i = _playerId; i < gameHandler.GetPlayerAnzahl(); i++) {
