@@ -68,7 +68,7 @@ public static class Scenes
             "host_MultiImage: host_MultiText", "client_MultiImage: client_MultiText", "host_boardPanel: endBoardPanel"),
     };
     static Dictionary<string, string> Held(params string[] _groups) =>
-        _groups.Select(_g => _g.Split(": ")).SelectMany(_g => _g[1].Split(' ').Select(_f => (_f, _g[0]))).ToDictionary(_p => _p._f, _p => _p.Item2);
+        _groups.Select(_g => _g.Split(": ")).SelectMany(_g => _g[1].Split(' ').Select(_f => (_field: _f, _holder: _g[0]))).ToDictionary(_p => _p._field, _p => _p._holder);
     static readonly Dictionary<Type, string> panels = new()
     {
         [typeof(LobbyHandler)] = "lobbyPanel", [typeof(PlayerHandler)] = "playerPanel", [typeof(BoardHandler)] = "boardPanel",
