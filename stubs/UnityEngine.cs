@@ -436,6 +436,7 @@ namespace UnityEngine
     public static class Mathf
     {
         public static int Abs(int _value) => Math.Abs(_value);
+        public static int Max(int _a, int _b) => Math.Max(_a, _b);
         public static float Ceil(float _value) => MathF.Ceiling(_value);
         public static float Sqrt(float _value) => MathF.Sqrt(_value);
         public static float Pow(float _value, float _power) => MathF.Pow(_value, _power);

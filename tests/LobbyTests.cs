@@ -69,23 +69,30 @@ public class LobbyTests
         Boards.Make(_play.root, "ext", "Neu");
         Boards.Save(_ext + "/Boards/Neu", new Duel { index = 3, collum = 0, row = 1, question = "D3", phrases = new[] { "a" } });
         Boards.Save(_ext + "/Boards/Neu", new Duel { index = 7, collum = 1, row = 0, question = "D7", phrases = new[] { "b" } });
-        Boards.Make(_play.root, "ext", "Alt");
-        File.Delete(_ext + "/Boards/Alt/Board.txt");
-        using (var _s = new FileStream(_ext + "/Boards/Alt/BoardInfo.BLB", FileMode.Create))
+        // old boards, one of them with a question file missing
+        foreach (string _old in new[] { "Alt", "Teil" })
+        {
+            Boards.Make(_play.root, "ext", _old);
+            File.Delete(_ext + "/Boards/" + _old + "/Board.txt");
+            if (_old == "Teil") File.Delete(_ext + "/Boards/Teil/Questions/Q-1-1.BLQ");
+            using var _s = new FileStream(_ext + "/Boards/" + _old + "/BoardInfo.BLB", FileMode.Create);
 #pragma warning disable SYSLIB0011
-            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(_s, new Board { boardName = "Alt", categorieNames = new[] { "A", "B" }, rows = 2, finished = true, doubleForLast = 1 });
+            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(_s, new Board { boardName = _old, categorieNames = new[] { "A", "B" }, rows = 2, finished = true, doubleForLast = 1 });
 #pragma warning restore SYSLIB0011
+        }
         Directory.CreateDirectory(_ext + "/Leer");
 
         _play.Run("peer Zoe\n@0 click MainMenue.UploadBoard\n" + _ext + "/Boards/Neu\n@0 click MainMenue.UploadBoard\n" + _ext + "/Boards/Alt\n"
-            + "@0 click MainMenue.UploadBoard\n" + _ext + "/Leer\n@0 click MainMenue.HostGame\n@0 show\n");
+            + "@0 click MainMenue.UploadBoard\n" + _ext + "/Boards/Teil\n@0 click MainMenue.UploadBoard\n" + _ext + "/Leer\n@0 click MainMenue.HostGame\n@0 show\n");
         string _boards = Path.Combine(_play.root, "Zoe", "Boards");
-        Assert.Equal(new[] { "Alt", "Neu" }, Directory.GetDirectories(_boards).Select(Path.GetFileName).OrderBy(_n => _n));
+        Assert.Equal(new[] { "Alt", "Neu", "Teil" }, Directory.GetDirectories(_boards).Select(Path.GetFileName).OrderBy(_n => _n));
+        Assert.Equal(3, Directory.GetFiles(_boards + "/Teil/Questions").Length);
+        Assert.Equal(new[] { 100, 200, 300, 0 }, BoardSaver.LoadBoard(_boards + "/Teil").punkte);
         Assert.Equal("D7", BoardSaver.LoadDuelFromPath(_boards + "/Neu/Duels/D-1.BLD").question);
         Assert.Equal(1, BoardSaver.LoadDuelFromPath(_boards + "/Neu/Duels/D-1.BLD").index);
         Assert.Equal(4, Directory.GetFiles(_boards + "/Alt/Questions").Length);
         Assert.Equal(new[] { 100, 200, 300, 400 }, BoardSaver.LoadBoard(_boards + "/Alt").punkte);
-        Assert.Equal(new[] { "boardNameText \"Neu\"", "boardNameText \"Alt\"" }.OrderBy(_n => _n), Play.Lines(_play.Show("Zoe"), "boardNameText").OrderBy(_n => _n));
+        Assert.Equal(new[] { "boardNameText \"Neu\"", "boardNameText \"Alt\"", "boardNameText \"Teil\"" }.OrderBy(_n => _n), Play.Lines(_play.Show("Zoe"), "boardNameText").OrderBy(_n => _n));
     }
 
     [Fact]
@@ -191,7 +198,8 @@ public class LobbyTests
     [Fact]
     public void JokerInputsStartAtZero()
     {
-        Play _play = Host().Run(Play.Lobby("Ben") + "@0 type LobbyHandler.jokerInputs#2 2\n@0 click LobbyHandler.StartGame\n@1 show\n");
+        // an emptied input counts no jokers
+        Play _play = Host().Run(Play.Lobby("Ben") + "@0 type LobbyHandler.jokerInputs#0 \n@0 type LobbyHandler.jokerInputs#2 2\n@0 click LobbyHandler.StartGame\n@1 show\n");
         Assert.Equal(new[] { "client_JokerAnz#2 \"2x\"" }, Play.Lines(_play.Show("Ben"), "client_JokerAnz"));
     }
 }

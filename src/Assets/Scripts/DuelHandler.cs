@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using System.IO;
 using Mirror;
 using UnityEngine;
@@ -149,7 +150,7 @@ public class DuelHandler : NetworkBehaviour
     public void StartDuel()
     {
         if (choosenDuel < 0 || choosenDuelPlayers.Count < 2) return;
-        duelEinsatz = Mathf.Abs(int.Parse(einsatzInput.text));
+        duelEinsatz = int.TryParse(einsatzInput.text, out int _einsatz) ? Mathf.Abs(_einsatz) : 0;
         if (duelEinsatz == 0) return;
 
         for (int i = 0; i < host_AnswerHolder.childCount; i++)
@@ -328,7 +329,7 @@ public class DuelHandler : NetworkBehaviour
     [Server]
     public void StartTimer(float _time)
     {
-        if (_time < 0) _time = float.Parse(customTimerInput.text);
+        if (_time < 0 && !float.TryParse(customTimerInput.text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out _time)) return;
 
         StartTimerRPC(_time);
     }

@@ -112,16 +112,16 @@ public class BoardHandler : NetworkBehaviour, IClick
 
         if (isServer)
         {
-            host_MultiImage.SetActive(curQuestion > collumAmount * rowAmount - curBoard.moreForLast);
+            host_MultiImage.SetActive(curQuestion >= collumAmount * rowAmount - curBoard.moreForLast);
         }
         else
         {
-            client_MultiImage.SetActive(curQuestion > collumAmount * rowAmount - curBoard.moreForLast);
+            client_MultiImage.SetActive(curQuestion >= collumAmount * rowAmount - curBoard.moreForLast);
         }
         Transform boardHolder = isServer ? host_BoardHolder : client_BoardHolder;
 
         boardHolder.GetComponent<GridLayoutGroup>().cellSize = new Vector2(1300f / (collumAmount + 0.5f), 700f / (rowAmount + 1.5f));
-        boardHolder.GetComponent<GridLayoutGroup>().spacing = new Vector2(1300f / ((collumAmount + 0.5f) * (collumAmount - 1) * 2), 700f / ((rowAmount + 1.5f) * rowAmount * 2));
+        boardHolder.GetComponent<GridLayoutGroup>().spacing = new Vector2(1300f / ((collumAmount + 0.5f) * Mathf.Max(collumAmount - 1, 1) * 2), 700f / ((rowAmount + 1.5f) * rowAmount * 2));
 
         //destroy last board
         boardButtonScripts = new List<List<BoardButtonScript>>();

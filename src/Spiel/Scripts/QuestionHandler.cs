@@ -1,6 +1,7 @@
 using Mirror;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -229,6 +230,7 @@ public class QuestionHandler : NetworkBehaviour
         //images and audio
         if (curQuestion.mediaSize[0] > 0)
         {
+            Destroy(questionTexture);
             questionTexture = new Texture2D(1, 1);
             questionTexture.LoadImage(curQuestion.image);
             DisplayImage(questionTexture, true);
@@ -252,6 +254,7 @@ public class QuestionHandler : NetworkBehaviour
         if (curQuestion.mediaSize[2] > 0)
         {
             showAnswerImageBtn.SetActive(true);
+            Destroy(answerTexture);
             answerTexture = new Texture2D(1, 1);
             answerTexture.LoadImage(curQuestion.answerImage);
         }
@@ -574,6 +577,7 @@ public class QuestionHandler : NetworkBehaviour
         //images and audio
         if (curQuestion.mediaSize[0] > 0)
         {
+            Destroy(questionTexture);
             questionTexture = new Texture2D(1, 1);
             questionTexture.LoadImage(curQuestion.image);
         }
@@ -583,6 +587,7 @@ public class QuestionHandler : NetworkBehaviour
         }
         if (curQuestion.mediaSize[2] > 0)
         {
+            Destroy(answerTexture);
             answerTexture = new Texture2D(1, 1);
             answerTexture.LoadImage(curQuestion.answerImage);
         }
@@ -1097,6 +1102,7 @@ public class QuestionHandler : NetworkBehaviour
 
         _container.sizeDelta = new Vector2(_width, _height);
         _container.gameObject.SetActive(true);
+        _rawImage.gameObject.SetActive(true);
         _rawImage.texture = _texture;
 
         if (isServer)
@@ -1146,9 +1152,9 @@ public class QuestionHandler : NetworkBehaviour
     [Server]
     public void PlayQuestionSound(float _length)
     {
-        if (_length == -1)
+        if (_length == -1 && !float.TryParse(customQuestionAudioInput.text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out _length))
         {
-            _length = float.Parse(customQuestionAudioInput.text);
+            return;
         }
 
         PlayQuestionSoundRPC(_length);
@@ -1167,9 +1173,9 @@ public class QuestionHandler : NetworkBehaviour
     [Server]
     public void PlayAnswerSound(float _length)
     {
-        if (_length == -1)
+        if (_length == -1 && !float.TryParse(customAnswerAudioInput.text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out _length))
         {
-            _length = float.Parse(customAnswerAudioInput.text);
+            return;
         }
 
         PlayAnswerSoundRPC(_length);
@@ -1347,9 +1353,9 @@ public class QuestionHandler : NetworkBehaviour
     [Server]
     public void StartTimer(float _time)
     {
-        if (_time < 0)
+        if (_time < 0 && !float.TryParse(customTimerInput.text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out _time))
         {
-            _time = float.Parse(customTimerInput.text);
+            return;
         }
         StartTimerRPC(_time);
     }

@@ -84,7 +84,7 @@ public class BoardSaver : MonoBehaviour
         {
             BinaryFormatter _formatter = new BinaryFormatter();
             _formatter.Binder = new SaveDataBinder();
-            FileStream _stream = new FileStream(path + "/BoardInfo.BLB", FileMode.Open);
+            using FileStream _stream = new FileStream(path + "/BoardInfo.BLB", FileMode.Open);
             _oldBoard = _formatter.Deserialize(_stream) as Board;
             _stream.Close();
         }
@@ -125,7 +125,7 @@ public class BoardSaver : MonoBehaviour
             for (int _r = 0; _r < _new.rows; _r++)
             {
                 Question _q = LoadQuestion("Q-" + _c + "-" + _r);
-                _new.punkte[_c * _new.rows + _r] = _q.wert;
+                if (_q != null) _new.punkte[_c * _new.rows + _r] = _q.wert;
             }
 
         }
@@ -150,7 +150,7 @@ public class BoardSaver : MonoBehaviour
         {
             BinaryFormatter _formatter = new BinaryFormatter();
             _formatter.Binder = new SaveDataBinder();
-            FileStream _stream = new FileStream(path + "/Questions/" + _name + ".BLQ", FileMode.Open);
+            using FileStream _stream = new FileStream(path + "/Questions/" + _name + ".BLQ", FileMode.Open);
             Question _question = _formatter.Deserialize(_stream) as Question;
             _stream.Close();
 
@@ -166,7 +166,7 @@ public class BoardSaver : MonoBehaviour
         {
             BinaryFormatter _formatter = new BinaryFormatter();
             _formatter.Binder = new SaveDataBinder();
-            FileStream _stream = new FileStream(_path, FileMode.Open);
+            using FileStream _stream = new FileStream(_path, FileMode.Open);
             Question _question = _formatter.Deserialize(_stream) as Question;
             _stream.Close();
 
@@ -183,7 +183,7 @@ public class BoardSaver : MonoBehaviour
         {
             BinaryFormatter _formatter = new BinaryFormatter();
             _formatter.Binder = new SaveDataBinder();
-            FileStream _stream = new FileStream(path + "/Duels/D-" + _index + ".BLD", FileMode.Open);
+            using FileStream _stream = new FileStream(path + "/Duels/D-" + _index + ".BLD", FileMode.Open);
             Duel _duel = _formatter.Deserialize(_stream) as Duel;
             _stream.Close();
 
@@ -199,7 +199,7 @@ public class BoardSaver : MonoBehaviour
         {
             BinaryFormatter _formatter = new BinaryFormatter();
             _formatter.Binder = new SaveDataBinder();
-            FileStream _stream = new FileStream(_path, FileMode.Open);
+            using FileStream _stream = new FileStream(_path, FileMode.Open);
             Duel _duel = _formatter.Deserialize(_stream) as Duel;
             _stream.Close();
 

@@ -146,7 +146,7 @@ public class PlayerItemScript : MonoBehaviour
 
     public void PunkteInputChanged()
     {
-        PlayerHandler.Instance.PunkteChanged(itemIndex, int.Parse(host_PunkteInput.text));
+        if (int.TryParse(host_PunkteInput.text, out int _punkte)) PlayerHandler.Instance.PunkteChanged(itemIndex, _punkte);
     }
     public void LockBuzzer(int _team = 0)
     {
@@ -159,7 +159,7 @@ public class PlayerItemScript : MonoBehaviour
     }
     public void JokerInputChanged(int _index)
     {
-        PlayerHandler.Instance.ChangeJoker(itemIndex, _index, int.Parse(host_JokerAnz[_index].text));
+        if (int.TryParse(host_JokerAnz[_index].text, out int _anzahl)) PlayerHandler.Instance.ChangeJoker(itemIndex, _index, _anzahl);
     }
 
     public void OpenSchaetzBtns(bool _open)

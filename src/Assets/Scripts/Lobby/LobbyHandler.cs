@@ -187,7 +187,7 @@ public class LobbyHandler : NetworkBehaviour, IClick {
         curSelectedSwitchPlayer = -1;
         int[] jokerAnz = new int[jokerInputs.Length];
         for(int i = 0; i < jokerInputs.Length; i++) {
-            jokerAnz[i] = int.Parse(jokerInputs[i].text);
+            int.TryParse(jokerInputs[i].text, out jokerAnz[i]);
         }
         gameHandler.StartGame(curSelectedBoardName, jokerAnz);
     }

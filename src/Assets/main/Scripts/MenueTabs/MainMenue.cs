@@ -178,7 +178,7 @@ public class MainMenue : MonoBehaviour, IManager
         BoardSaver.SaveBoard(board);
         for (int i = 0; i < questions.Count; i++)
         {
-            BoardSaver.SaveQuestion(questions[i]);
+            if (questions[i] != null) BoardSaver.SaveQuestion(questions[i]);
         }
 
         for (int i = 0; i < duelPaths.Length; i++)
