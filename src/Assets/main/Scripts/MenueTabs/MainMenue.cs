@@ -79,6 +79,8 @@ public class MainMenue : MonoBehaviour, IManager
             Destroy(lobbyContainer.GetChild(i).gameObject);
         }
 
+        lobbieEntries.Clear();
+
         joinLoading.text = "Loading...";
         GameObject.FindGameObjectWithTag("NetworkManager").GetComponent<SteamLobby>().GetLobbiesList();
     }
@@ -109,6 +111,7 @@ public class MainMenue : MonoBehaviour, IManager
                     LobbyItemScript lobbyItem = lobbyGO.GetComponent<LobbyItemScript>();
                     lobbyItem.lobbyID = new CSteamID(lobbyIDs[i].m_SteamID);
                     lobbyItem.nameText.text = SteamMatchmaking.GetLobbyData(new CSteamID(lobbyIDs[i].m_SteamID), "name");
+                    lobbieEntries.Add(lobbyItem);
                 }
             }
         }
