@@ -112,12 +112,12 @@ public class GameHandler : NetworkBehaviour
 
     public int[] GetAllPlayerPunkte()
     {
-        int[] x = new int[players.Count];
-        for (int i = 0; i < x.Length; i++)
+        int[] punkte = new int[players.Count];
+        for (int i = 0; i < punkte.Length; i++)
         {
-            x[i] = players[i].GetPunkte();
+            punkte[i] = players[i].GetPunkte();
         }
-        return x;
+        return punkte;
     }
 
     /// <summary>
@@ -151,12 +151,12 @@ public class GameHandler : NetworkBehaviour
 
     public string[] GetPlayerNames()
     {
-        string[] x = new string[players.Count];
-        for (int i = 0; i < x.Length; i++)
+        string[] names = new string[players.Count];
+        for (int i = 0; i < names.Length; i++)
         {
-            x[i] = players[i].GetName();
+            names[i] = players[i].GetName();
         }
-        return x;
+        return names;
     }
     public string GetPlayerName(int _idx) => players[_idx].GetName();
 
@@ -200,7 +200,7 @@ public class GameHandler : NetworkBehaviour
         else
         {
             isLoading--;
-            if (isLoading > 0) return; ;
+            if (isLoading > 0) return;
         }
 
         loadingScreen.SetActive(_loading);
