@@ -126,7 +126,7 @@ public class BoardHandler : NetworkBehaviour, IClick
         //destroy last board
         boardButtonScripts = new List<List<BoardButtonScript>>();
 
-        for (int i = 0; i < boardHolder.transform.childCount; i++)
+        for (int i = 0; i < boardHolder.childCount; i++)
         {
             Destroy(boardHolder.GetChild(i).gameObject);
         }

@@ -439,7 +439,7 @@ public class QuestionHandler : NetworkBehaviour
             allReadyMedia += curBytes.Length;
         }
 
-        int _percent = (int)((float)allReadyMedia / (float)allMedia * 100f);
+        int _percent = (int)((float)allReadyMedia / allMedia * 100f);
         SendNextRpc(_byte, _percent);
     }
 
@@ -1091,10 +1091,10 @@ public class QuestionHandler : NetworkBehaviour
 
     void DisplayImage(Texture2D _texture, bool _showBorder = false)
     {
-        float _factor = (float)(1000) / _texture.width;
+        float _factor = 1000f / _texture.width;
         bool _heightFactor = _texture.height * _factor <= 250;
 
-        float _width = _heightFactor ? 1000 : _texture.width * ((float)500 / _texture.height);
+        float _width = _heightFactor ? 1000 : _texture.width * (500f / _texture.height);
         float _height = _heightFactor ? _texture.height * _factor : 500;
 
         RectTransform _container = isServer ? host_ImageContainer : client_ImageContainer;
@@ -1125,10 +1125,10 @@ public class QuestionHandler : NetworkBehaviour
         {
             return;
         }
-        float _factor = (float)(1000) / _texture.width;
+        float _factor = 1000f / _texture.width;
         bool _heightFactor = _texture.height * _factor <= 250;
 
-        float _width = _heightFactor ? 1000 + 20 : _texture.width * ((float)500 / _texture.height) + 20;
+        float _width = _heightFactor ? 1000 + 20 : _texture.width * (500f / _texture.height) + 20;
         float _height = _heightFactor ? _texture.height * _factor + 20 : 500 + 20;
 
         host_ImageBackground.sizeDelta = new Vector2(_width, _height);

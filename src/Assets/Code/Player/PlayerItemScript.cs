@@ -102,12 +102,12 @@ public class PlayerItemScript : MonoBehaviour
     }
     public void SetSchaetzAntwort(string _antwort)
     {
-        schaetzAntwort.text = _antwort.ToString();
+        schaetzAntwort.text = _antwort;
     }
 
     public string GetSchaetzAntwort()
     {
-        return schaetzAntwort.text.ToString();
+        return schaetzAntwort.text;
     }
 
     public void SetBackgroundColor(Color _color, int _index = -1)

@@ -92,7 +92,7 @@ public class MainMenue : MonoBehaviour, IManager
         {
             if (lobbyIDs[i].m_SteamID == result.m_ulSteamIDLobby)
             {
-                string hostName = SteamMatchmaking.GetLobbyData(new CSteamID(lobbyIDs[i].m_SteamID), "hostName");
+                string hostName = SteamMatchmaking.GetLobbyData(lobbyIDs[i], "hostName");
                 if(string.IsNullOrEmpty(hostName)) { continue; }
                 bool displayLobby = false;
                 //Only Display Friends
@@ -109,8 +109,8 @@ public class MainMenue : MonoBehaviour, IManager
                     GameObject lobbyGO = Instantiate(lobbyItemPrefab, lobbyContainer);
 
                     LobbyItemScript lobbyItem = lobbyGO.GetComponent<LobbyItemScript>();
-                    lobbyItem.lobbyID = new CSteamID(lobbyIDs[i].m_SteamID);
-                    lobbyItem.nameText.text = SteamMatchmaking.GetLobbyData(new CSteamID(lobbyIDs[i].m_SteamID), "name");
+                    lobbyItem.lobbyID = lobbyIDs[i];
+                    lobbyItem.nameText.text = SteamMatchmaking.GetLobbyData(lobbyIDs[i], "name");
                     lobbieEntries.Add(lobbyItem);
                 }
             }
