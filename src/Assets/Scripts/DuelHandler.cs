@@ -97,8 +97,8 @@ public class DuelHandler : NetworkBehaviour
         {
             Destroy(duelHolder.GetChild(i).gameObject);
         }
-        string[] duel = Directory.GetFiles(Application.persistentDataPath + "/Boards/" + gameHandler.GetBoardName() + "/Duels");
-        for (int i = 0; i < duel.Length; i++)
+        string[] duelPaths = Directory.GetFiles(Application.persistentDataPath + "/Boards/" + gameHandler.GetBoardName() + "/Duels");
+        for (int i = 0; i < duelPaths.Length; i++)
         {
             Duel saveDuel = BoardSaver.LoadDuelFromIndex(i);
             Instantiate(duelPrefab, duelHolder).GetComponent<DuelItemScript>().StartUp(i, gameHandler.GetCategorieName(saveDuel.collum) + ": " + gameHandler.GetQuestionWert(saveDuel.collum, saveDuel.row).ToString(), this);

@@ -349,13 +349,12 @@ public class QuestionHandler : NetworkBehaviour
     /// <returns></returns>
     public bool CheckForLargeData()
     {
-        long temp = 0;
+        allMedia = 0;
         for (int i = 0; i < 4; i++)
         {
-            temp += curQuestion.mediaSize[i];
+            allMedia += curQuestion.mediaSize[i];
         }
-        allMedia = temp;
-        return temp > 200000;
+        return allMedia > 200000;
     }
 
     /// <summary>
@@ -995,10 +994,10 @@ public class QuestionHandler : NetworkBehaviour
             return;
         }
 
-        GameObject temp2 = Instantiate(markerPrefab, client_MarkerHolder);
-        temp2.transform.localPosition = new Vector3(_x, _y);
-        temp2.GetComponent<Image>().color = gameHandler.GetTeamColor(gameHandler.GetMyId() / (gameHandler.IsTeamMode() ? 2 : 1));
-        mapMarker.Add(temp2);
+        GameObject marker = Instantiate(markerPrefab, client_MarkerHolder);
+        marker.transform.localPosition = new Vector3(_x, _y);
+        marker.GetComponent<Image>().color = gameHandler.GetTeamColor(gameHandler.GetMyId() / (gameHandler.IsTeamMode() ? 2 : 1));
+        mapMarker.Add(marker);
     }
 
     [Server]
@@ -1224,9 +1223,9 @@ public class QuestionHandler : NetworkBehaviour
         }
         else
         {
-            GameObject temp2 = Instantiate(markerPrefab, client_MarkerHolder);
-            temp2.transform.localPosition = new Vector3(_x, _y);
-            temp2.GetComponent<Image>().color = gameHandler.GetTeamColor(_teamId);
+            GameObject marker = Instantiate(markerPrefab, client_MarkerHolder);
+            marker.transform.localPosition = new Vector3(_x, _y);
+            marker.GetComponent<Image>().color = gameHandler.GetTeamColor(_teamId);
         }
     }
 

@@ -162,15 +162,14 @@ public class LobbyHandler : NetworkBehaviour, IClick {
         boards[curSelectedBoard].IsChoosen(false);
         boards[_idx].IsChoosen(true);
         curSelectedBoard = _idx;
-        string tempName = boards[_idx].GetBoardName();
-        curSelectedBoardName = tempName;
-        BoardData data = BoardSaver.LoadBoard(Application.persistentDataPath + "/Boards/" + tempName);
+        curSelectedBoardName = boards[_idx].GetBoardName();
+        BoardData data = BoardSaver.LoadBoard(Application.persistentDataPath + "/Boards/" + curSelectedBoardName);
         teamToggle.interactable = !data.teamModus;
         if(data.teamModus) {
             TeamToggle(true);
             teamToggle.isOn = true;
         }
-        BoardClickRPC(tempName);
+        BoardClickRPC(curSelectedBoardName);
     }
 
     [ClientRpc]

@@ -72,11 +72,11 @@ public class PlayerHandler : NetworkBehaviour {
     }
 
     public void ResetForNewQuestion(QuestionType _type) {
-        bool sta = _type == QuestionType.Guess || _type == QuestionType.Map;
+        bool isSchaetzFrage = _type == QuestionType.Guess || _type == QuestionType.Map;
         for(int i = 0; i < playerItemScripts.Count; i++) {
             playerItemScripts[i].SetSchaetzAntwort("");
             if(isServer) {
-                playerItemScripts[i].OpenSchaetzBtns(sta);
+                playerItemScripts[i].OpenSchaetzBtns(isSchaetzFrage);
             }
         }
     }

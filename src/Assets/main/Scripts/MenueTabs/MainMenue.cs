@@ -41,7 +41,7 @@ public class MainMenue : MonoBehaviour, IManager
 
     public void HostGame()
     {
-        bool questionJson = false;
+        bool finishedBoard = false;
 
         string[] boardPaths = Directory.GetDirectories(Application.persistentDataPath + "/Boards");
 
@@ -50,11 +50,11 @@ public class MainMenue : MonoBehaviour, IManager
             BoardData board = BoardSaver.LoadBoard(boardPath);
             if (board != null && board.finished)
             {
-                questionJson = true;
+                finishedBoard = true;
             }
         }
 
-        if (!questionJson)
+        if (!finishedBoard)
         {
             return;
         }
